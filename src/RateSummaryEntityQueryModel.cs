@@ -1,0 +1,8 @@
+using GALREVAN.Framework.Common;
+
+namespace GALREVAN.Communication.Business
+{
+    public class RateSummaryEntityQueryModel : PaginationRequest
+    {
+    }
+}
