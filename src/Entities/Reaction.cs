@@ -1,0 +1,24 @@
+namespace GALREVAN.Communication.Entities
+{
+    /// <summary>
+    /// A reaction, such as "like", to an object of an application.
+    /// </summary>
+    public class Reaction
+    {
+        public Guid Id { get; set; }
+
+        public Guid ApplicationId { get; set; }
+
+        public Guid ObjectId { get; set; }
+
+        public string? Type { get; set; }
+
+        public DateTime CreatedOnDate { get; set; }
+
+        public Guid CreatedByUserId { get; set; }
+
+        public DateTime LastModifiedOnDate { get; set; }
+
+        public Guid? LastModifiedByUserId { get; set; }
+    }
+}
