@@ -59,7 +59,7 @@ namespace GALREVAN.Communication.Business
         /// <returns></returns>
         public virtual async Task<Comment?> GetAsync(Guid applicationId, Guid id)
         {
-            var cacheKey = BuildCacheKey(id);
+            var cacheKey = BuildCacheKey(applicationId, id);
 
             return await _cacheService.GetOrCreate(cacheKey, async () =>
             {
@@ -97,7 +97,7 @@ namespace GALREVAN.Communication.Business
 
             await _dataContext.SaveChangesAsync();
 
-            InvalidCache(comment.Id);
+            InvalidCache(applicationId, comment.Id);
 
             return comment;
         }
@@ -112,7 +112,7 @@ namespace GALREVAN.Communication.Business
 
             _dataContext.Comments.Remove(Comment);
             await _dataContext.SaveChangesAsync();
-            InvalidCache(Comment.Id);
+            InvalidCache(applicationId, Comment.Id);
 
             return Comment;
         }
@@ -141,6 +141,11 @@ namespace GALREVAN.Communication.Business
 
                 await _dataContext.SaveChangesAsync();
                 transaction.Commit();
+                foreach (var id in deleteIds)
+                {
+                    InvalidCache(applicationId, id);
+                }
+
                 return true;
             }
             catch (System.Exception ex)
@@ -149,9 +154,9 @@ namespace GALREVAN.Communication.Business
             }
         }
 
-        private void InvalidCache(Guid id)
+        private void InvalidCache(Guid applicationId, Guid id)
         {
-            var bucketCacheKey = BuildCacheKey(id);
+            var bucketCacheKey = BuildCacheKey(applicationId, id);
 
             var cacheKeyAll = BuildCacheMasterKey();
 
@@ -159,7 +164,7 @@ namespace GALREVAN.Communication.Business
             _cacheService.Remove(cacheKeyAll);
         }
 
-        private string BuildCacheKey(Guid id) => $"{CachePrefix}{id}";
+        private string BuildCacheKey(Guid applicationId, Guid id) => $"{CachePrefix}{applicationId}-{id}";
 
         private string BuildCacheMasterKey() => $"{CachePrefix}*";
     }

@@ -98,5 +98,17 @@ namespace GALREVAN.Communication.Business.Tests
             await Assert.ThrowsAsync<ArgumentException>(() => Comments(s => s.DeleteManyAsync(_applicationId, new[] { kept.Id, Guid.NewGuid() })));
             Assert.Equal(new[] { "kept" }, await List(new CommentQueryModel()));
         }
+
+        [Fact]
+        public async Task GetAsync_CacheKeepsApplicationsApartAndForgetsDeletedComments()
+        {
+            var posted = await Post("mine");
+
+            Assert.Null(await Comments(s => s.GetAsync(Guid.NewGuid(), posted.Id)));
+            Assert.Equal("mine", (await Comments(s => s.GetAsync(_applicationId, posted.Id))).Content);
+            Assert.Null(await Comments(s => s.GetAsync(Guid.NewGuid(), posted.Id)));
+            await Comments(s => s.DeleteManyAsync(_applicationId, new[] { posted.Id }));
+            Assert.Null(await Comments(s => s.GetAsync(_applicationId, posted.Id)));
+        }
     }
 }

@@ -86,5 +86,17 @@ namespace GALREVAN.Communication.Business.Tests
             await Assert.ThrowsAsync<ArgumentException>(() => Reactions(s => s.DeleteManyAsync(_applicationId, new[] { kept.Id, Guid.NewGuid() })));
             Assert.Equal(new[] { "kept" }, await List(new ReactionQueryModel()));
         }
+
+        [Fact]
+        public async Task GetAsync_CacheKeepsApplicationsApartAndForgetsDeletedReactions()
+        {
+            var reaction = await React("like");
+
+            Assert.Null(await Reactions(s => s.GetAsync(Guid.NewGuid(), reaction.Id)));
+            Assert.Equal("like", (await Reactions(s => s.GetAsync(_applicationId, reaction.Id))).Type);
+            Assert.Null(await Reactions(s => s.GetAsync(Guid.NewGuid(), reaction.Id)));
+            await Reactions(s => s.DeleteManyAsync(_applicationId, new[] { reaction.Id }));
+            Assert.Null(await Reactions(s => s.GetAsync(_applicationId, reaction.Id)));
+        }
     }
 }

@@ -11,7 +11,7 @@ namespace GALREVAN.Communication.Business.Reactions
 {
     /// <summary>
     /// Stores, pages and deletes reactions scoped to one application, and caches single reactions
-    /// by id.
+    /// by application and id.
     /// </summary>
     public class ReactionService : IReactionService
     {
@@ -51,9 +51,7 @@ namespace GALREVAN.Communication.Business.Reactions
         /// <inheritdoc/>
         public virtual async Task<Reaction> GetAsync(Guid applicationId, Guid id)
         {
-            var cacheKey = BuildCacheKey(id);
-            // The cache key holds only the id, so an entry cached for one application is returned
-            // for any applicationId given later.
+            var cacheKey = BuildCacheKey(applicationId, id);
             return await _cacheService.GetOrCreate(cacheKey, async () => await _dataContext.Reactions.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id));
         }
 
@@ -90,7 +88,7 @@ namespace GALREVAN.Communication.Business.Reactions
             await _dataContext.SaveChangesAsync();
             // The cache is cleared only after the save succeeds, so a failed save leaves cached
             // entries as they were.
-            InvalidCache(reaction.Id);
+            InvalidCache(applicationId, reaction.Id);
             return reaction;
             
         }
@@ -106,7 +104,7 @@ namespace GALREVAN.Communication.Business.Reactions
 
             _dataContext.Reactions.Remove(Reaction);
             await _dataContext.SaveChangesAsync();
-            InvalidCache(Reaction.Id);
+            InvalidCache(applicationId, Reaction.Id);
 
             return Reaction;
         }
@@ -137,6 +135,11 @@ namespace GALREVAN.Communication.Business.Reactions
                     await _dataContext.SaveChangesAsync();
 
                     transaction.Commit();
+                    foreach (var id in deleteIds)
+                    {
+                        InvalidCache(applicationId, id);
+                    }
+
                     return true;
                 }
                 catch (Exception exception)
@@ -151,17 +154,17 @@ namespace GALREVAN.Communication.Business.Reactions
         /// <summary>
         /// Clears both the per-id entry and the master key.
         /// </summary>
-        private void InvalidCache(Guid id)
+        private void InvalidCache(Guid applicationId, Guid id)
         {
-            var cacheKey = BuildCacheKey(id);
+            var cacheKey = BuildCacheKey(applicationId, id);
             var cacheMasterKey = BuildCacheMasterKey();
             _cacheService.Remove(cacheKey);
             _cacheService.Remove(cacheMasterKey);
         }
 
-        private string BuildCacheKey(Guid id)
+        private string BuildCacheKey(Guid applicationId, Guid id)
         {
-            return CachePrefix + id.ToString();
+            return CachePrefix + applicationId.ToString() + "-" + id.ToString();
         }
 
         private string BuildCacheMasterKey()
