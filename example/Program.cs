@@ -43,9 +43,11 @@ using (var dbContext = new CommunicationDbContext(options))
 using (var dbContext = new CommunicationDbContext(options))
 {
     var rateDetailsService = new RateDetailsService(new RateDetailsRepository(dbContext));
-    await rateDetailsService.SaveAsync(applicationId, userId, new RateDetailEntity { ObjectId = objectId, ObjectType = "post", RatePoint = 4 });
-    await rateDetailsService.SaveAsync(applicationId, Guid.NewGuid(), new RateDetailEntity { ObjectId = objectId, ObjectType = "post", RatePoint = 2 });
-    Console.WriteLine("Ratings: 4, 2");
+    foreach (var ratePoint in new[] { 4, 2 })
+    {
+        var rating = await rateDetailsService.SaveAsync(applicationId, Guid.NewGuid(), new RateDetailEntity { ObjectId = objectId, ObjectType = "post", RatePoint = ratePoint });
+        Console.WriteLine($"Rating: {rating.RatePoint}");
+    }
 }
 
 using (var dbContext = new CommunicationDbContext(options))
