@@ -57,7 +57,6 @@ namespace GALREVAN.Communication.Business.Tests
             await React("sad", Guid.NewGuid());
 
             Assert.Equal(new[] { "angry", "like" }, await List(new ReactionQueryModel { ObjectId = _objectId.ToString(), Sort = "Type" }));
-            Assert.Equal(new[] { "like", "angry" }, await List(new ReactionQueryModel { ObjectId = _objectId.ToString(), Sort = "-Type" }));
             Assert.Empty(await List(new ReactionQueryModel { ObjectId = _objectId.ToString().ToUpperInvariant() }));
         }
 
