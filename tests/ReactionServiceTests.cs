@@ -36,6 +36,8 @@ namespace GALREVAN.Communication.Business.Tests
             var stored = Assert.Single((await Reactions(s => s.GetAllAsync(_applicationId, new ReactionQueryModel()))).Content);
             Assert.Equal("love", stored.Type);
             Assert.Equal(changer.UserId, stored.LastModifiedByUserId);
+            Assert.Equal(_actor.UserId, stored.CreatedByUserId);
+            Assert.Equal(reaction.CreatedOnDate, stored.CreatedOnDate, TimeSpan.FromMilliseconds(1));
             var unknown = await Assert.ThrowsAsync<ArgumentException>(() => Reactions(s => s.SaveAsync(_applicationId, new Reaction { Id = Guid.NewGuid() }, changer)));
             Assert.Equal(IReactionService.Message_ReactionNotFound, unknown.Message);
         }

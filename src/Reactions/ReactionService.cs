@@ -73,13 +73,15 @@ namespace GALREVAN.Communication.Business.Reactions
             {
                 // Updates must target a reaction already in this application, otherwise
                 // ReactionNotFound is thrown before anything is saved.
-                var exists = await _dataContext.Reactions.AnyAsync(x => x.ApplicationId == applicationId && x.Id == reaction.Id);
-                if (!exists)
+                var existing = await _dataContext.Reactions.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == reaction.Id);
+                if (existing == null)
                 {
                     throw new ArgumentException("ReactionNotFound");
                 }
 
                 reaction.ApplicationId = applicationId;
+                reaction.CreatedByUserId = existing.CreatedByUserId;
+                reaction.CreatedOnDate = existing.CreatedOnDate;
                 reaction.LastModifiedOnDate = DateTime.UtcNow;
                 reaction.LastModifiedByUserId = actor.UserId;
                 _dataContext.Reactions.Update(reaction);
