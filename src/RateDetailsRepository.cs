@@ -115,7 +115,7 @@ namespace GALREVAN.Communication.Business
         public async Task<RateDetailEntity> SaveAsync(Guid applicationId, Guid actorId, RateDetailEntity rateDetailEntity)
         {
             var rateDetail = await FindAsync(rateDetailEntity.Id);
-            if (rateDetail == null)
+            if (rateDetail == null || rateDetail.ApplicationId != applicationId)
             {
                 rateDetailEntity.Id = Guid.NewGuid();
                 rateDetailEntity.ApplicationId = applicationId;
@@ -128,6 +128,9 @@ namespace GALREVAN.Communication.Business
             }
             else
             {
+                rateDetailEntity.ApplicationId = applicationId;
+                rateDetailEntity.CreatedOnDate = rateDetail.CreatedOnDate;
+                rateDetailEntity.CreatedByUserId = rateDetail.CreatedByUserId;
                 rateDetail = rateDetailEntity.AutoMap<RateDetailEntity, RateDetailEntity>();
                 rateDetail.LastModifiedOnDate = DateTime.Now;
                 rateDetail.LastModifiedByUserId = actorId;

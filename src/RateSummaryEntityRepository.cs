@@ -105,7 +105,7 @@ namespace GALREVAN.Communication.Business
         public async Task<RateSummaryEntity> SaveAsync(Guid applicationId, RateSummaryEntity rateSummaryEntity)
         {
             var rateSumary = await FindAsync(rateSummaryEntity.Id);
-            if (rateSumary == null)
+            if (rateSumary == null || rateSumary.ApplicationId != applicationId)
             {
                 rateSummaryEntity.Id = Guid.NewGuid();
                 rateSummaryEntity.ApplicationId = applicationId;
@@ -113,6 +113,7 @@ namespace GALREVAN.Communication.Business
             }
             else
             {
+                rateSummaryEntity.ApplicationId = applicationId;
                 rateSumary = rateSummaryEntity.AutoMap<RateSummaryEntity, RateSummaryEntity>();
                 _dbContext.RateSummary.Update(rateSumary);
             }

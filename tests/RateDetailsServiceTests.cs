@@ -26,13 +26,14 @@ namespace GALREVAN.Communication.Business.Tests
             var changer = Guid.NewGuid();
             var rating = await Rate(4);
 
-            rating.RatePoint = 2;
-            await Ratings(s => s.SaveAsync(_applicationId, changer, rating));
+            await Ratings(s => s.SaveAsync(_applicationId, changer, new RateDetailEntity { Id = rating.Id, ObjectId = _objectId, ObjectType = "post", RatePoint = 2 }));
+            await Ratings(s => s.SaveAsync(Guid.NewGuid(), changer, new RateDetailEntity { Id = rating.Id, ObjectId = _objectId, ObjectType = "post", RatePoint = 5 }));
 
             var stored = await Ratings(s => s.FindAsync(rating.Id));
             Assert.Equal(2, stored.RatePoint);
             Assert.Equal(_applicationId, stored.ApplicationId);
             Assert.Equal(_userId, stored.CreatedByUserId);
+            Assert.Equal(rating.CreatedOnDate, stored.CreatedOnDate, TimeSpan.FromMilliseconds(1));
             Assert.Equal(changer, stored.LastModifiedByUserId);
         }
 

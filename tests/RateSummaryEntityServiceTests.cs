@@ -53,6 +53,7 @@ namespace GALREVAN.Communication.Business.Tests
 
             summary.AvgPoint = 4;
             await Summaries(s => s.SaveAsync(_applicationId, summary));
+            await Summaries(s => s.SaveAsync(Guid.NewGuid(), new RateSummaryEntity { Id = summary.Id, ObjectId = _objectId, AvgPoint = 1 }));
 
             var stored = Assert.Single(await List(new RateSummaryEntityQueryModel()));
             Assert.Equal(summary.Id, stored.Id);
