@@ -96,8 +96,8 @@ namespace GALREVAN.Communication.Business
                     var ratesDetails = await _rateDetailsRepository.GetAllAsync(applicationId, innerQueryModel);
 
 
-                    var averangeNumber = (int)ratesDetails.Content.Sum(x => x.RatePoint) / ratesDetails.Content.Count();
-                    var summary = await _rateSumaryEntityRepository.FindAsyncByObjectId(applicationId!, ratedDetail.ObjectId);
+                    var averangeNumber = ratesDetails.Content.Sum(x => x.RatePoint) / ratesDetails.Content.Count();
+                    var summary = await _rateSumaryEntityRepository.FindAsyncByObjectId(applicationId, ratedDetail.ObjectId);
 
                     if (summary == null)
                     {
