@@ -43,8 +43,7 @@ namespace GALREVAN.Communication.Business.Reactions
                 query = query.Where(q => q.ObjectId.ToString().Equals(queryModel.ObjectId));
             }
 
-            var sort = string.Empty;
-            sort = queryModel.Sort;
+            var sort = queryModel.Sort;
             return await query.GetPagedAsync(queryModel.CurrentPage.Value, queryModel.PageSize.Value, sort);
         }
 
