@@ -84,7 +84,7 @@ namespace GALREVAN.Communication.Business
                 var existing = await _dataContext.Comments.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == comment.Id);
                 if (existing == null)
                 {
-                    throw new ArgumentException("CommentNotFound");
+                    throw new ArgumentException(ICommentService.Message_CommentNotFound);
                 }
 
                 comment.ApplicationId = applicationId;
@@ -107,7 +107,7 @@ namespace GALREVAN.Communication.Business
             var Comment = await _dataContext.Comments.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
             if (Comment == null)
             {
-                throw new ArgumentException("CommentNotFound");
+                throw new ArgumentException(ICommentService.Message_CommentNotFound);
             }
 
             _dataContext.Comments.Remove(Comment);
@@ -133,7 +133,7 @@ namespace GALREVAN.Communication.Business
                     var Comment = await _dataContext.Comments.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
                     if (Comment == null)
                     {
-                        throw new ArgumentException("CommentNotFound");
+                        throw new ArgumentException(ICommentService.Message_CommentNotFound);
                     }
 
                     _dataContext.Comments.Remove(Comment);

@@ -33,7 +33,7 @@ namespace GALREVAN.Communication.Business
             }
             else
             {
-                throw new ArgumentException("RateDetailNotFound");
+                throw new ArgumentException(IRateDetailsRepository.Message_NotFound);
             }
 
             await _dbContext.SaveChangesAsync();

@@ -33,7 +33,7 @@ namespace GALREVAN.Communication.Business
             }
             else
             {
-                throw new ArgumentException("RateSumaryNotFound");
+                throw new ArgumentException(IRateSumaryEntityRepository.Message_NotFound);
             }
 
             await _dbContext.SaveChangesAsync();

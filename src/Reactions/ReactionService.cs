@@ -75,7 +75,7 @@ namespace GALREVAN.Communication.Business.Reactions
                 var existing = await _dataContext.Reactions.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == reaction.Id);
                 if (existing == null)
                 {
-                    throw new ArgumentException("ReactionNotFound");
+                    throw new ArgumentException(IReactionService.Message_ReactionNotFound);
                 }
 
                 reaction.ApplicationId = applicationId;
@@ -100,7 +100,7 @@ namespace GALREVAN.Communication.Business.Reactions
             var Reaction = await _dataContext.Reactions.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
             if (Reaction == null)
             {
-                throw new ArgumentException("ReactionNotFound");
+                throw new ArgumentException(IReactionService.Message_ReactionNotFound);
             }
 
             _dataContext.Reactions.Remove(Reaction);
@@ -125,7 +125,7 @@ namespace GALREVAN.Communication.Business.Reactions
                         var Reaction = await _dataContext.Reactions.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == id);
                         if (Reaction == null)
                         {
-                            throw new ArgumentException("ReactionNotFound");
+                            throw new ArgumentException(IReactionService.Message_ReactionNotFound);
                         }
 
                         _dataContext.Reactions.Remove(Reaction);
